@@ -17,6 +17,7 @@ namespace KrizovkyInstaller
         private PictureBox picFlag;
         private Label lblHeader;
         private Label lblSubtitle;
+        private Label lblLang;
         private Label lblInstallDir;
         private TextBox txtInstallDir;
         private Button btnBrowse;
@@ -248,7 +249,7 @@ namespace KrizovkyInstaller
             };
 
             // Lang selection
-            Label lblLang = new Label
+            lblLang = new Label
             {
                 Text = "Zvolte jazyk instalace:",
                 Location = new Point(30, 25),
@@ -368,6 +369,7 @@ namespace KrizovkyInstaller
             pnlContent.Controls.Add(progBar);
 
             this.Controls.Add(pnlContent);
+            pnlContent.BringToFront();
         }
 
         private void UpdateLanguageStrings()
@@ -376,6 +378,7 @@ namespace KrizovkyInstaller
             this.Text = S.Title;
             lblHeader.Text = S.WelcomeHeader;
             lblSubtitle.Text = S.WelcomeSubtitle;
+            lblLang.Text = S.LanguageSelectLabel;
             lblInstallDir.Text = S.InstallDirLabel;
             btnBrowse.Text = S.BrowseBtn;
             chkDesktop.Text = S.ShortcutCheck;
