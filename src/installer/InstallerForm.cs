@@ -550,7 +550,7 @@ namespace KrizovkyInstaller
                 ProcessStartInfo psi = new ProcessStartInfo()
                 {
                     FileName = "cmd.exe",
-                    Arguments = "/c timeout /t 1 & rmdir /s /q \"" + appDir + "\"",
+                    Arguments = "/c timeout /t 1 & del /q \"" + Path.Combine(appDir, "Krizovky.exe") + "\" \"" + Path.Combine(appDir, "Uninstall.exe") + "\" & rmdir /s /q \"" + Path.Combine(appDir, "flags") + "\" & rmdir \"" + appDir + "\"",
                     CreateNoWindow = true,
                     UseShellExecute = false
                 };

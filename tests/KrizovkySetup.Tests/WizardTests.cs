@@ -198,18 +198,27 @@ namespace KrizovkySetup.Tests
         }
 
         [Fact]
-        public void Uninstall_RemovesEntryAndFolderOnlyWhenConfirmed()
+        public void Uninstall_RemovesEntryAndOwnFilesOnlyWhenConfirmed()
         {
             string dir = Path.Combine(temp, "Krizovky");
             Install(NewWizard(dir));
+            string notes = Path.Combine(dir, "notes.txt");
+            File.WriteAllText(notes, "");
 
             UninstallFrom(dir, "No");
             Assert.True(Registered());
             Assert.True(File.Exists(Path.Combine(dir, "Uninstall.exe")));
 
             var shown = UninstallFrom(dir, "Yes", "OK");
-            Assert.Equal("Hotovo: Aplikace Křížovky byla úspěšně odinstalována.", shown[1]);
+            Assert.Equal(new[] { "Odinstalace Křížovek: Opravdu chcete odebrat aplikaci Křížovky z počítače?", "Hotovo: Aplikace Křížovky byla úspěšně odinstalována." }, shown);
             Assert.False(Registered());
+            for (int i = 0; i < 50 && Directory.Exists(Path.Combine(dir, "flags")); i++) Thread.Sleep(100);
+            Assert.Equal(new[] { notes }, Directory.GetFileSystemEntries(dir));
+
+            // With nothing of the user's in it, the folder goes too.
+            File.Delete(notes);
+            Install(NewWizard(dir));
+            UninstallFrom(dir, "Yes", "OK");
             for (int i = 0; i < 50 && Directory.Exists(dir); i++) Thread.Sleep(100);
             Assert.False(Directory.Exists(dir));
         }
