@@ -554,9 +554,9 @@ namespace KrizovkyInstaller
                     CreateNoWindow = true,
                     UseShellExecute = false
                 };
-                Process.Start(psi);
 
                 MessageBox.Show("Aplikace Křížovky byla úspěšně odinstalována.", "Hotovo", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Process.Start(psi);
             }
             catch (Exception ex)
             {

@@ -245,6 +245,13 @@ namespace KrizovkySetup.Tests
         {
             using (var answerer = new DialogAnswerer(answers))
             {
+                // The files must outlast the final message, however long it stays open.
+                answerer.Before = dialog =>
+                {
+                    if (dialog.Text != "Hotovo") return;
+                    Thread.Sleep(1500);
+                    if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Uninstall.exe"))) answerer.Shown.Add("files deleted while the message was open");
+                };
                 InstallerForm.Main(new[] { "/uninstall" });
                 return answerer.Shown.ToArray();
             }
